@@ -29,7 +29,7 @@ public class ProceduralSound : MonoBehaviour {
 				data [i + 1] = data [i];
 			}
 			if (phase > 2 * Mathf.PI)
-				phase = 0.0f;
+				phase -= 2 * Mathf.PI;
 		}
 	}
 }

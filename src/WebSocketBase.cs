@@ -11,6 +11,10 @@ public class WebSocketBase : MonoBehaviour {
 	}
 
 	public SocketType type;
+	public string tweetsHost = "tweetping.net";
+	public string bitcoinsTokenHost = "203.0.113.10:8003";
+	public string attacksHost = "203.0.113.20:443";
+	public string bitcoinsUrl = "wss://ws.blockchain.info/inv";
 	protected WebSocket webSocket;
 
 	string token = "";
@@ -33,10 +37,10 @@ public class WebSocketBase : MonoBehaviour {
 	protected void Init() {
 		// Tweet and bitcoin feeds first fetch a token over HTTP; attacks connect directly.
 		if (type == SocketType.TWEETS) {
-			HTTPRequest request = new HTTPRequest (new System.Uri("http://tweetping.net/socket.io/1/?t="+GetTimeStamp()), OnGet);
+			HTTPRequest request = new HTTPRequest (new System.Uri("http://"+tweetsHost+"/socket.io/1/?t="+GetTimeStamp()), OnGet);
 			request.Send ();
 		} else if (type == SocketType.BITCOINS) {
-			HTTPRequest request = new HTTPRequest (new System.Uri("http://203.0.113.10:8003/socket.io/1/?t="+GetTimeStamp()), OnGet);
+			HTTPRequest request = new HTTPRequest (new System.Uri("http://"+bitcoinsTokenHost+"/socket.io/1/?t="+GetTimeStamp()), OnGet);
 			request.Send();
 		} else {
 			StartSocket();
@@ -59,13 +63,13 @@ public class WebSocketBase : MonoBehaviour {
 		print (token);
 		switch (type) {
 		case SocketType.TWEETS:
-			path = "ws://tweetping.net/engine.io/?EIO=3&transport=websocket";
+			path = "ws://"+tweetsHost+"/engine.io/?EIO=3&transport=websocket";
 			break;
 		case SocketType.ATTACKS:
-			path = "ws://203.0.113.20:443/";
+			path = "ws://"+attacksHost+"/";
 			break;
 		case SocketType.BITCOINS:
-			path = "wss://ws.blockchain.info/inv";
+			path = bitcoinsUrl;
 			break;
 		}
 		if (webSocket != null) {
@@ -85,8 +89,9 @@ public class WebSocketBase : MonoBehaviour {
 	protected void OnClosed(WebSocket ws, ushort code, string message)
 	{
 		print(string.Format("-WebSocket closed! Code: {0} Message: {1}\n", code, message));
-		// Clearing the field lets OnDestroy skip a socket that is already closed.
-		webSocket = null;
+		// Clearing the field lets OnDestroy skip a socket that is already closed; a replaced socket leaves its successor.
+		if (ws == webSocket)
+			webSocket = null;
 	}
 
 	/// <summary>
@@ -99,7 +104,8 @@ public class WebSocketBase : MonoBehaviour {
 		
 		print(string.Format("-An error occured: {0}\n", (ex != null ? ex.Message : "Unknown Error " + errorMsg)));
 
-		webSocket = null;
+		if (ws == webSocket)
+			webSocket = null;
 	}
 
 	protected virtual void OnMessageReceived (WebSocket arg1, string arg2)

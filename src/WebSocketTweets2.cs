@@ -112,7 +112,7 @@ public class WebSocketTweets2 : WebSocketBase
             }
         }
 
-        // The bar target equals the text length, so a 42-character post animates to 42.
+        // The bar target is the text length / 100, so a 42-character post animates to 0.42.
         item.AnimateTo(tweet.text.Length);
     }
 

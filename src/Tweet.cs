@@ -1,0 +1,6 @@
+public class Tweet
+{
+	public float lat;
+	public float lng;
+	public string text;
+}
