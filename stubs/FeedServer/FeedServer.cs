@@ -37,6 +37,7 @@ public class FeedServer
 
 	async void Serve(HttpListenerContext context)
 	{
+		WebSocket socket = null;
 		try
 		{
 			if (!context.Request.IsWebSocketRequest)
@@ -44,7 +45,7 @@ public class FeedServer
 				context.Response.Close(Encoding.UTF8.GetBytes(Guid.NewGuid().ToString("N") + ":"), false);
 				return;
 			}
-			WebSocket socket = (await context.AcceptWebSocketAsync(null)).WebSocket;
+			socket = (await context.AcceptWebSocketAsync(null)).WebSocket;
 			byte[] buffer = new byte[1024];
 			WebSocketReceiveResult r;
 			while ((r = await socket.ReceiveAsync(buffer, CancellationToken.None)).MessageType != WebSocketMessageType.Close)
@@ -65,6 +66,8 @@ public class FeedServer
 		catch (Exception e)
 		{
 			Console.Error.WriteLine("FeedServer: " + e.Message);
+			lock (this)
+				subscribers.Remove(socket);
 		}
 	}
 
