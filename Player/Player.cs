@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -15,7 +14,6 @@ public static class Player
 
 	static void Main(string[] args)
 	{
-		CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 		string screen = Environment.GetEnvironmentVariable("SCREEN");
 		if (screen != null)
 			Screen.resolutions = screen.Split(',').Select(w => new Resolution { width = int.Parse(w) }).ToArray();

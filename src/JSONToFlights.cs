@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class JSONToFlights : MonoBehaviour
 {
@@ -27,7 +28,7 @@ public class JSONToFlights : MonoBehaviour
 			ArrayList a = (ArrayList)item.Value;
 			// The first two fields stay strings and the last two are parsed as floats. Fields in
 			// between are ignored.
-			Country ci = new Country((string)a[0], (string)a[1], float.Parse((string)a[a.Count-2]), float.Parse((string)a[a.Count-1]));
+			Country ci = new Country((string)a[0], (string)a[1], float.Parse((string)a[a.Count-2], CultureInfo.InvariantCulture), float.Parse((string)a[a.Count-1], CultureInfo.InvariantCulture));
 			cityList.Add((string)item.Key, ci);
 			
 		}

@@ -70,7 +70,7 @@ public class WebSocketTweets : WebSocketBase
         message = message.Replace("4{", "{");
 
         Hashtable jsonNode = (Hashtable)JSON.JsonDecode(message);
-        if (jsonNode != null)
+        if (jsonNode != null && jsonNode["place"] != null)
         {
             string text = jsonNode["text"] as string;
             Hashtable geo = jsonNode["place"] as Hashtable;

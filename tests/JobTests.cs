@@ -119,7 +119,9 @@ public class JobTests
 	[Fact]
 	public void FlightsFifteenAFrameLandOnKnownCitiesAndGo()
 	{
+		CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
 		Load("Flights");
+		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 		Assert.Equal(2, Find<JSONToFlights>().flightList.Count);
 		Assert.Contains("Atlantis^ZZ not found", output.ToString());
 		List<GameObject> seen = new List<GameObject>();
@@ -259,6 +261,8 @@ public class JobTests
 		Until(() => Opened() == 1);
 		JSONToMap map = Find<JSONToMap>();
 		Vector3 p = map.list[1].line.transform.position;
+		SynchronizationContext.SetSynchronizationContext(null);
+		server.Send("{\"text\":\"x\",\"place\":null}");
 		Send(new string('x', 50), -73, 40);
 		Until(() => (map.list[1].line.positions[1] - p).magnitude < 4, 0.3f);
 		Near(p + p.normalized * 0.5f, map.list[1].line.positions[1]);
@@ -266,6 +270,7 @@ public class JobTests
 		Near(p + p.normalized * 0.1f, map.list[1].line.positions[1]);
 		Vector3 paris = map.list[0].line.transform.position;
 		Near(paris + paris.normalized * 5, map.list[0].line.positions[1]);
+		Assert.DoesNotContain("Exception", output.ToString());
 	}
 
 	[Fact]
