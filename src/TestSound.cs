@@ -39,11 +39,11 @@ public class TestSound : MonoBehaviour {
 	/// Plays on the first idle child source only. If every source is busy, the key press plays
 	/// nothing.
 	/// </summary>
-	private void SetParam(float v, float v2) {
+	private void SetParam(float pitch, float pan) {
 		foreach (AudioSource a in audios) {
 			if (!a.isPlaying) {
-				a.pitch = v;
-				a.panStereo = v2;
+				a.pitch = pitch;
+				a.panStereo = pan;
 				a.Play();
 				break;
 			}

@@ -48,12 +48,12 @@ public class WebSocketBase : MonoBehaviour {
 		print (GetTimeStamp());
 	}
 
-	void OnGet (HTTPRequest arg1, HTTPResponse arg2)
+	void OnGet (HTTPRequest request, HTTPResponse response)
 	{
-		print (arg2.DataAsText);
+		print (response.DataAsText);
 		// The token is the reply text before the first colon. A reply without a colon makes
 		// Substring throw.
-		token = arg2.DataAsText.Substring(0, arg2.DataAsText.IndexOf(':'));
+		token = response.DataAsText.Substring(0, response.DataAsText.IndexOf(':'));
 		print ("token "+token);
 		StartSocket ();
 	}
@@ -108,7 +108,7 @@ public class WebSocketBase : MonoBehaviour {
 			webSocket = null;
 	}
 
-	protected virtual void OnMessageReceived (WebSocket arg1, string arg2)
+	protected virtual void OnMessageReceived (WebSocket ws, string message)
 	{
 	}
 
