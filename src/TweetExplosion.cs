@@ -8,7 +8,6 @@ public class TweetExplosion : MonoBehaviour {
 
 	public void Init(){
 		transform.localScale = Vector3.zero;
-		Renderer r = GetComponent<Renderer> ();
 		transform.DOScale (Vector3.one, 1.0f);
 		// Starts after the one-second grow, flattens X and Y, then destroys the object.
 		transform.DOScale (new Vector3 (0, 0, 1), 1.0f).SetDelay(1f).OnComplete(OnComplete);

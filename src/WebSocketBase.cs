@@ -114,7 +114,7 @@ public class WebSocketBase : MonoBehaviour {
 
 	protected virtual void OnOpen (WebSocket obj)
 	{
-		print (string.Format ("-WebSocket Open!\n", new object[0]));
+		print ("-WebSocket Open!\n");
 	}
 
 

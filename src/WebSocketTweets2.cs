@@ -70,7 +70,6 @@ public class WebSocketTweets2 : WebSocketBase
         Hashtable jsonNode = (Hashtable)JSON.JsonDecode(message);
         if (jsonNode != null && jsonNode["place"] != null)
         {
-            string text = jsonNode["text"] as string;
             Hashtable geo = jsonNode["place"] as Hashtable;
             Hashtable bbox = geo["bounding_box"] as Hashtable;
             ArrayList coordinates = bbox["coordinates"] as ArrayList;
