@@ -47,7 +47,7 @@ public class WebSocketTweets : WebSocketBase
                 // Arrivals also go in at index 0, so the newest post shows first and older ones
                 // wait while posts keep coming.
                 buffer.RemoveAt(0);
-                AddTrajectory(t);
+                AddTweet(t);
             }
             print("buffer.Count " + buffer.Count);
             // At most one marker per bufferSpeed seconds; 0.1 allows ten per second.
@@ -185,14 +185,14 @@ public class WebSocketTweets : WebSocketBase
         return c;
     }
 
-    void AddTrajectory(Tweet c)
+    void AddTweet(Tweet tweet)
     {
         Vector3 position = Vector3.zero;
         GameObject tweetObj = null;
 
         if (mode == DisplayMode.Planet)
         {
-            position = Country.GetLatLngToPosition(c.lat, c.lng, 5);
+            position = Country.GetLatLngToPosition(tweet.lat, tweet.lng, 5);
 
             tweetObj = (GameObject)Instantiate(tweetPrefab, position, Quaternion.identity);
 
@@ -204,7 +204,7 @@ public class WebSocketTweets : WebSocketBase
         }
         else
         {
-            position = Country.GetLatLngToPosition(c.lat, c.lng, 2);
+            position = Country.GetLatLngToPosition(tweet.lat, tweet.lng, 2);
             // Flattens onto the z = 0 plane.
             position.z = 0;
             tweetObj = (GameObject)Instantiate(tweetPrefab, position, Quaternion.identity);
@@ -218,7 +218,7 @@ public class WebSocketTweets : WebSocketBase
         // The prefab needs a child named "Text" with a TextMesh, and a TweetExplosion on its root.
         Transform t = tweetObj.transform.FindChild("Text");
         TextMesh tm = t.gameObject.GetComponent<TextMesh>();
-        tm.text = c.text;
+        tm.text = tweet.text;
 
 
         TweetExplosion te = tweetObj.GetComponent<TweetExplosion>();

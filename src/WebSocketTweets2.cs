@@ -48,7 +48,7 @@ public class WebSocketTweets2 : WebSocketBase
             {
                 Tweet t = buffer[0];
                 buffer.RemoveAt(0);
-                AddTrajectory(t);
+                AnimateNearestBar(t);
             }
             print("buffer.Count " + buffer.Count);
             yield return 0;
@@ -81,7 +81,7 @@ public class WebSocketTweets2 : WebSocketBase
             tweet.lng = float.Parse(((double)coordinates[0]).ToString());
             tweet.text = (string)jsonNode["text"];
             // Each post drives a bar as soon as it arrives; nothing goes through the buffer.
-            AddTrajectory(tweet);
+            AnimateNearestBar(tweet);
 
 
         }
@@ -94,7 +94,7 @@ public class WebSocketTweets2 : WebSocketBase
 
 
 
-    void AddTrajectory(Tweet tweet)
+    void AnimateNearestBar(Tweet tweet)
     {
 
         float dis= 1000;
