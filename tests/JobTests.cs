@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -216,8 +216,8 @@ public class JobTests
 		Send("first");
 		server.Send("hello");
 		Send("second", 139.69f, 35.68f);
-		Stopwatch arrival = Stopwatch.StartNew();
-		Until(() => arrival.ElapsedMilliseconds > 300, 0);
+		IList<Tweet> buffer = (IList<Tweet>)typeof(WebSocketTweets).GetField("buffer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Find<WebSocketTweets>());
+		Until(() => buffer.Count == 2, 0);
 		Until(() => Named("Post(Clone)").Count > 0);
 		GameObject post = Posts("second").Single();
 		float shown = Time.time;
